@@ -383,7 +383,7 @@ namespace SOLNOTEC.Devices
                 SOLNOTECRheemEcoNet.lastPart(_data, "productLifeEstimate")?["lifeEstimation"]);
             int lifePos = lifeText.LastIndexOf("Life Remaining:", StringComparison.Ordinal);
             if (lifePos >= 0)
-                lines.Add("Life: " + SOLNOTECRheemEcoNet.stripQuotes(lifeText.Substring(lifePos + 3)));
+                lines.Add("Life: " + SOLNOTECRheemEcoNet.stripQuotes(lifeText.Substring(lifePos + "Life Remaining:".Length)));
             // A leakStatus of 1 is shown as a leak; any other value reads as No leak, and the line
             // appears only when the key exists.
             if (_data["leakStatus"] != null)

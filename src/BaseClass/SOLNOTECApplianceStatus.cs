@@ -1,0 +1,7 @@
+/*
+ * What the host shows of an appliance's state.
+ */
+namespace SOLNOTEC.BaseClass
+{
+    public enum SOLNOTECApplianceStatus { offline, off, running, idle }
+}
