@@ -30,11 +30,12 @@ public class ThermostatTests
         {
             rig.driver.Poll();
             Assert.Empty(rig.changed);
-            rig.Doc("T100")["temperature"] = 71;
-            rig.Doc("T100")["connected"] = 0;
+            // Numbers may come as text or as a bool.
+            rig.Doc("T100")["temperature"] = " 71.5";
+            rig.Doc("T100")["connected"] = false;
             rig.driver.Poll();
             Assert.Equal(new object[] { rig.T("T100") }, rig.changed);
-            Assert.Equal((71.0, false), (rig.T("T100").currentTemp, rig.T("T100").isAvailable));
+            Assert.Equal((71.5, false), (rig.T("T100").currentTemp, rig.T("T100").isAvailable));
         }
     }
 
