@@ -13,7 +13,10 @@ public class ThermostatTests
             Assert.Equal(("Hallway", true, "HEAT", "1", "AUTO"), (t.Name, t.isAvailable, t.currentMode, t.acMode, t.currentFanMode));
             Assert.Equal((70.0, 45.0, 2.0, "Heating"), (t.currentTemp, t.humidity, t.deadband, t.runningStatus));
             Assert.Equal((68.0, 50.0, 90.0, 76.0, 60.0, 92.0), (t.heat.value, t.heat.min, t.heat.max, t.cool.value, t.cool.min, t.cool.max));
-            Assert.Equal("OFF HEAT COOL AUTO", string.Join(" ", t.modes.Keys));
+            Assert.Equal("OFF HEAT COOL AUTO FAN", string.Join(" ", t.modes.Keys));
+            rig.Doc("T100")["mode"]["value"] = 4;
+            rig.driver.Poll();
+            Assert.Equal(("FAN", "4"), (t.currentMode, t.acMode));
 
             // No index: the mode is read from the text child; the name falls back to the location.
             RheemThermostat basement = rig.T("T101");

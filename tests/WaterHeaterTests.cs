@@ -1,4 +1,5 @@
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.Devices;
 using Xunit;
@@ -21,9 +22,12 @@ public class WaterHeaterTests
             Assert.Equal(("Ready", "Gas/Vacation/Heat Pump Mode"), (kitchen.statusText, string.Join("/", kitchen.modes.Single().choices)));
             Assert.Equal("Target Temperature=125F (90-140)", kitchen.settings.Single().ToString());
 
+            // A plain electric type is no hybrid.
+            rig.documents.Add(new JObject { ["applianceId"] = "W202", ["deviceName"] = "Electric Tank" });
             rig.Doc("W200")["drSettingFlag"] = 0;
             rig.driver.Poll();
             Assert.Equal(("Off", false, false), (w.statusText, w.commands.Single().enabled, w.settings[0].isOn));
+            Assert.Equal("Storage Water Heater", rig.W("W202").Model);
         }
     }
 

@@ -137,7 +137,7 @@ namespace SOLNOTEC.Devices
                 case Key.MODE_BOTH:
                     return "AUTO";
                 case Key.MODE_FAN_ONLY:
-                    return "AUTO";
+                    return "FAN";
 
                 case "":
                     return string.Empty;

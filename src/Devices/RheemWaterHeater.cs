@@ -198,7 +198,7 @@ namespace SOLNOTEC.Devices
         private static string genericModel(string baseType)
         {
             string t = SOLNOTECRheemEcoNet.lowerStripped(baseType);
-            if (t.Contains("electric"))
+            if (t.Contains("electric") && (t.Contains("gas") || t.Contains("propane")))
                 return "Hybrid Electric Water Heater";
             if (t.Contains("gas") || t.Contains("propane"))
                 return "Gas Water Heater";
