@@ -44,8 +44,7 @@ namespace SOLNOTEC.SDK.Device
             {
                 // The as cast with ?? means a null or non-interlocked list yields an empty string
                 // rather than throwing.
-                var get = this._list as CPLLCSDKExtensionUIListInterlock;
-                return get?.Current ?? string.Empty;
+                return (this._list as CPLLCSDKExtensionUIListInterlock)?.Current ?? string.Empty;
             }
         }
 
