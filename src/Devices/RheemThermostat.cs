@@ -177,14 +177,13 @@ namespace SOLNOTEC.Devices
         /// </summary>
         internal bool Update(JObject device)
         {
-            onConsole?.Invoke($"RheemThermostat:{ID}:Update(JObject, SOLNOTECAyla) called");
+            onConsole?.Invoke($"RheemThermostat:{ID}:Update(JObject) called");
             lock (this._jsonLock)
             {
                 var startingJson = GetJsonState();
                 SOLNOTECRheemEcoNet.DeepMerge(this._deviceJson, device);
                 UpdateState();
-                var updated = GetJsonState() != startingJson;
-                return updated;
+                return GetJsonState() != startingJson;
             }
         }
 
@@ -194,7 +193,7 @@ namespace SOLNOTEC.Devices
         /// </summary>
         internal bool Replace(JObject device)
         {
-            onConsole?.Invoke($"RheemThermostat:{ID}:Update(JObject, String) called");
+            onConsole?.Invoke($"RheemThermostat:{ID}:Replace(JObject) called");
             lock (this._jsonLock)
             {
                 var startingJson = GetJsonState();
@@ -203,8 +202,7 @@ namespace SOLNOTEC.Devices
                 if (oldOption != null && this._deviceJson[Key.UUV_OPTIONS] == null)
                     this._deviceJson[Key.UUV_OPTIONS] = oldOption.DeepClone();
                 UpdateState();
-                var updated = GetJsonState() != startingJson;
-                return updated;
+                return GetJsonState() != startingJson;
             }
         }
 
@@ -212,27 +210,27 @@ namespace SOLNOTEC.Devices
         /// Out-of-range ids, including the -1 used when the value is missing, give an empty string
         /// so the caller can try another lookup.
         /// </summary>
-        private string ParseModeId(int ModeId)
+        private string ParseModeId(int modeId)
         {
-            if (ModeId < 0 || ModeId >= this._rawModes.Count)
+            if (modeId < 0 || modeId >= this._rawModes.Count)
             {
                 return string.Empty;
             }
-            return ParseMode(this._rawModes[ModeId]);
+            return ParseMode(this._rawModes[modeId]);
         }
 
         private void UpdateState()
         {
             onConsole?.Invoke($"RheemThermostat:{ID}:UpdateState");
             // Update the device class from the device JSON object
-            var tempDevice = SOLNOTECRheemEcoNet.Json2String(SOLNOTECRheemEcoNet.JsonValue(this._deviceJson, Key.WIFI_NAME));
-            if (tempDevice.Length == 0)
+            var newName = SOLNOTECRheemEcoNet.Json2String(SOLNOTECRheemEcoNet.JsonValue(this._deviceJson, Key.WIFI_NAME));
+            if (newName.Length == 0)
             {
-                tempDevice = SOLNOTECRheemEcoNet.Json2String(SOLNOTECRheemEcoNet.JsonValue(this._deviceJson, Key.UUV_LOCATION));
+                newName = SOLNOTECRheemEcoNet.Json2String(SOLNOTECRheemEcoNet.JsonValue(this._deviceJson, Key.UUV_LOCATION));
             }
             // Name falls back in this order: WIFI_NAME, then UUV_LOCATION, then the name captured
             // at construction, then the ID.
-            Name = tempDevice.Length > 0 ? tempDevice : (deviceName.Length > 0 ? deviceName : this.ID);
+            Name = newName.Length > 0 ? newName : (deviceName.Length > 0 ? deviceName : this.ID);
 
             // A missing CONNECTED key counts as available. A present value counts as unavailable
             // only when it reads as 0, with 1 passed as the fallback.
